@@ -13,7 +13,7 @@ namespace SELBEVEXSignLib
             input.Seek(0, SeekOrigin.Begin);
             BinaryReader reader = new BinaryReader(input);
 
-            byte[] nsp_magic = new byte[4];
+            byte[] nsp_magic = new byte[8];
             reader.Read(nsp_magic, 0, nsp_magic.Length);
 
             if (!BytesEqual(nsp_magic, (new ASCIIEncoding().GetBytes("SELBEVEX"))))
@@ -29,7 +29,7 @@ namespace SELBEVEXSignLib
             int tlen = reader.ReadInt32();
             int signlen = reader.ReadInt32();
 
-            if (tlen < 0 || signlen < 0 || reader.BaseStream.Length < (long)tlen + signlen + 16)
+            if (tlen < 0 || signlen < 0 || reader.BaseStream.Length < (long)tlen + signlen + 20)
             {
                 return "File too small !!!";
             }
@@ -85,6 +85,7 @@ namespace SELBEVEXSignLib
             byte[] rgbFile = new byte[8192];
             int read;
             while ((read = input.Read(rgbFile, 0, rgbFile.Length)) != 0) writer.Write(rgbFile, 0, read);
+            writer.Flush();
         }
 	}
 }
