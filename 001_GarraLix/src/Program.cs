@@ -18,11 +18,12 @@ namespace GarraLix
 					{
 						if (args.Length == 3)
 						{
-							BinaryReader fpub = new BinaryReader(new FileStream(args[1], FileMode.Open));
+							using BinaryReader fpub = new BinaryReader(new FileStream(args[1], FileMode.Open));
 							RSACryptoServiceProvider pub = new RSACryptoServiceProvider();
 							// The whole key file is read as one CSP blob.
 							pub.ImportCspBlob(fpub.ReadBytes((int)fpub.BaseStream.Length));
-							Console.WriteLine(SELBEVEXSignLib.SELBEVEXSignLib.Verify(pub, new FileStream(args[2], FileMode.Open)));
+							using FileStream input = new FileStream(args[2], FileMode.Open);
+							Console.WriteLine(SELBEVEXSignLib.SELBEVEXSignLib.Verify(pub, input));
 							return;
 						}
 					}
@@ -30,13 +31,14 @@ namespace GarraLix
 					{
 						if (args.Length == 4)
 						{
-							BinaryReader fpriv = new BinaryReader(new FileStream(args[1], FileMode.Open));
+							using BinaryReader fpriv = new BinaryReader(new FileStream(args[1], FileMode.Open));
 							RSACryptoServiceProvider priv = new RSACryptoServiceProvider();
 							priv.ImportCspBlob(fpriv.ReadBytes((int)fpriv.BaseStream.Length));
 							// Argument order differs from the command line: the output file
 							// (args[3]) is passed before the input (args[2]). FileMode.Create
 							// overwrites an existing output file.
-							SELBEVEXSignLib.SELBEVEXSignLib.Sign(priv, new FileStream(args[3], FileMode.Create), new FileStream(args[2], FileMode.Open));
+							using FileStream output = new FileStream(args[3], FileMode.Create), input = new FileStream(args[2], FileMode.Open);
+							SELBEVEXSignLib.SELBEVEXSignLib.Sign(priv, output, input);
 							Console.WriteLine("Done.");
 							return;
 						}
