@@ -13,10 +13,10 @@ namespace SELBEVEXSignLib
             input.Seek(0, SeekOrigin.Begin);
             BinaryReader reader = new BinaryReader(input);
 
-            byte[] nsp_magic = new byte[8];
-            reader.Read(nsp_magic, 0, nsp_magic.Length);
+            byte[] magic = new byte[8];
+            reader.Read(magic, 0, magic.Length);
 
-            if (!BytesEqual(nsp_magic, (new ASCIIEncoding().GetBytes("SELBEVEX"))))
+            if (!BytesEqual(magic, (new ASCIIEncoding().GetBytes("SELBEVEX"))))
             {
                 return "Magic mismatch !!!";
             }
@@ -26,17 +26,17 @@ namespace SELBEVEXSignLib
                 return "Version mismatch !!!";
             }
 
-            int tlen = reader.ReadInt32();
+            int datalen = reader.ReadInt32();
             int signlen = reader.ReadInt32();
 
-            if (tlen < 0 || signlen < 0 || reader.BaseStream.Length < (long)tlen + signlen + 20)
+            if (datalen < 0 || signlen < 0 || reader.BaseStream.Length < (long)datalen + signlen + 20)
             {
                 return "File too small !!!";
             }
 
             byte[] sign = reader.ReadBytes(signlen);
             Array.Reverse(sign);
-            byte[] data = reader.ReadBytes(tlen);
+            byte[] data = reader.ReadBytes(datalen);
 
             if (rsa.VerifyData(data, new SHA1CryptoServiceProvider(), sign) == true)
             {
